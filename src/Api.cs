@@ -16,8 +16,9 @@ namespace NicoVideo
     /// </summary>
     class Api
     {
-        internal const string AuthBaseUrl = "https://oauth.nicovideo.jp";
-        internal const string ApiBaseUrl = "https://api.live2.nicovideo.jp";
+        // NICO_AUTH_BASE_URL and NICO_API_BASE_URL point these at other servers, such as a stand-in.
+        internal static readonly string AuthBaseUrl = Environment.GetEnvironmentVariable("NICO_AUTH_BASE_URL") ?? "https://oauth.nicovideo.jp";
+        internal static readonly string ApiBaseUrl = Environment.GetEnvironmentVariable("NICO_API_BASE_URL") ?? "https://api.live2.nicovideo.jp";
 
         private const string AuthEndpoint = "/oauth2/authorize";
         private const string TokenEndpoint = "/oauth2/token";
@@ -252,10 +253,10 @@ namespace NicoVideo
                     {
                         AccessToken = ret.access_token;
                         TokenType = ret.token_type;
-                        // Reuses this client, which already carries the Content-Type header; the
-                        // base class copies headers only into an empty collection, so GetUser's
-                        // Authorization header is not added.
-                        userJson = GetUser(client);
+                        // A fresh client on the API host: this one is on the OAuth host and already
+                        // carries the Content-Type header, so the base class would not add GetUser's
+                        // Authorization header to it.
+                        userJson = GetUser();
                     }
                     else
                     {
@@ -316,7 +317,7 @@ namespace NicoVideo
                     {
                         AccessToken = ret.access_token;
                         TokenType = ret.token_type;
-                        userJson = GetUser(client);
+                        userJson = GetUser();
                     }
                     else
                     {
