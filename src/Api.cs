@@ -415,7 +415,7 @@ namespace NicoVideo
                 var queries = new Dictionary<string, string>
                 {
                     { "userId", userId },
-                    { "nicolivePgoramId", programId },
+                    { "nicoliveProgramId", programId },
                 };
                 var ret = default(BroadcastStreamJson);
                 try

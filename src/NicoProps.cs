@@ -367,7 +367,7 @@ namespace NicoVideo
 
         protected override void Dispose(bool disposing)
         {
-            txtUsername.Validating -= base.txtUsername_Validated;
+            txtUsername.Validating -= txtUsername_Validating;
             // The image is disposed and cleared before base disposal.
             if (pictureBox1.Image != null)
             {

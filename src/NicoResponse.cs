@@ -81,12 +81,11 @@ namespace NicoVideo
         {
             get
             {
-                if (data == null)
+                if (data == null || !data.ContainsKey(userIdField))
                 {
                     return null;
                 }
-                // Throws KeyNotFoundException if data lacks the key, and InvalidCastException if
-                // the value is not a string.
+                // Throws InvalidCastException if the value is not a string.
                 return (string) data[userIdField];
             }
             set
@@ -218,18 +217,16 @@ namespace NicoVideo
 
         public string url {
             get {
-                if (data == null)
+                if (data == null || !data.ContainsKey(urlField))
                 {
                     return null;
                 }
-                // Throws if data exists but lacks "url"; unlike ProgramJson there is no
-                // ContainsKey check.
                 return (string) data[urlField];
             }
         }
         public string name {
             get {
-                if (data == null)
+                if (data == null || !data.ContainsKey(nameField))
                 {
                     return null;
                 }

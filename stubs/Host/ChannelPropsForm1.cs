@@ -4,7 +4,6 @@
 // bandwidth test are not rebuilt.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -61,7 +60,6 @@ namespace SplitMediaLabs.Xsplit.AddinFramework
             pnlBwTest = Add(grpChannel, new Panel(), 565, 23, 121, 25);
             lblTestBW = Add(pnlBwTest, new LinkLabel { Text = "Test bandwidth" }, 0, 0, 121, 25);
             lblTestBW.LinkClicked += lblTestBW_LinkClicked;
-            txtUsername.Validating += txtUsername_Validated;
 
             grpChannelCustom = Add(this, new GroupBox { Text = "Custom channel", Visible = false }, 95, 15, 692, 59);
             txtName = Add(grpChannelCustom, new TextBox(), 7, 22, 300, 25);
@@ -254,13 +252,6 @@ namespace SplitMediaLabs.Xsplit.AddinFramework
             Channel.MaxBitrate = numMaxBitrate2.Value + "k";
             OnAfterSave();
             DialogResult = DialogResult.OK;
-        }
-
-        /// <summary>
-        /// The host would look up the channels of the typed username; this stand-in has none.
-        /// </summary>
-        protected void txtUsername_Validated(object sender, CancelEventArgs e)
-        {
         }
 
         protected virtual bool OnBeforeTestBandwidth2()

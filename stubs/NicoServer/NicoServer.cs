@@ -107,7 +107,7 @@ namespace NicoServer
                     body = SignedIn(request, response) ?? OnAirs(request.QueryString["userId"], response);
                     break;
                 case "/api/v1/unama/programs/broadcast_stream":
-                    body = SignedIn(request, response) ?? BroadcastStream(request.QueryString["userId"], request.QueryString["nicolivePgoramId"], response);
+                    body = SignedIn(request, response) ?? BroadcastStream(request.QueryString["userId"], request.QueryString["nicoliveProgramId"], response);
                     break;
                 default:
                     body = Error(response, 404, "NOT_FOUND", "No such page.");
