@@ -162,22 +162,21 @@ namespace NicoVideo
 
                     if (e.Status == WebExceptionStatus.ProtocolError)
                     {
-                        var result = (HttpWebResponse)e.Response;
-                        var m = result.StatusCode;
+                        var httpResponse = (HttpWebResponse)e.Response;
 
                         // Always true here, since response is only set on the early-return path
                         // above.
                         if (string.IsNullOrEmpty(response))
                         {
-                            // レスポンスの作成（m ==200は入らない）
-                            int sc = (int)m;
-                            var res = new NicoResponse { meta = new NicoMeta { status = sc.ToString() } };
+                            // レスポンスの作成（statusCode == 200は入らない）
+                            int statusCode = (int)httpResponse.StatusCode;
+                            var res = new NicoResponse { meta = new NicoMeta { status = statusCode.ToString() } };
                             
                             // 4xx、5xxエラーの時のみerrorCode, errorMessage項目を設定
-                            if (sc >= 400) // StatusCode 400以上はエラー（4xxはクライアント側、5xxはサーバー側）
+                            if (statusCode >= 400) // StatusCode 400以上はエラー（4xxはクライアント側、5xxはサーバー側）
                             {
                                 res.meta.errorCode = res.meta.status;
-                                res.meta.errorMessage = result.StatusDescription;
+                                res.meta.errorMessage = httpResponse.StatusDescription;
                             }
                             // Serialized so the base class deserializes it into whatever type the
                             // caller asked for, e.g. a 401 becomes meta.status "401", errorCode
@@ -239,7 +238,6 @@ namespace NicoVideo
                     { "code", code }
                 };
 
-                var ret = default(AuthTokenJson);
                 WebClient client = null;
                 try
                 {
@@ -248,7 +246,7 @@ namespace NicoVideo
                     // client.
                     client.BaseAddress = AuthBaseUrl;
 
-                    ret = SendPostRequest<AuthTokenJson>(TokenEndpoint, queries, headers, client);
+                    var ret = SendPostRequest<AuthTokenJson>(TokenEndpoint, queries, headers, client);
                     if (ret.IsSuccessful)
                     {
                         AccessToken = ret.access_token;
@@ -305,14 +303,13 @@ namespace NicoVideo
                     { "refresh_token", refreshToken }
                 };
 
-                var ret = default(AuthTokenJson);
                 WebClient client = null;
                 try
                 {
                     client = GetPresetWebClient();
                     client.BaseAddress = AuthBaseUrl;
 
-                    ret = SendPostRequest<AuthTokenJson>(TokenEndpoint, queries, headers, client);
+                    var ret = SendPostRequest<AuthTokenJson>(TokenEndpoint, queries, headers, client);
                     if (ret.IsSuccessful)
                     {
                         AccessToken = ret.access_token;
@@ -355,11 +352,9 @@ namespace NicoVideo
                 {
                     {"Authorization", string.Format("{0} {1}", TokenType, AccessToken)},
                 };
-                var ret = default(UserJson);
                 try
                 {
-                    ret = SendGetRequest<UserJson>("v2/user.json", null, headers, client);
-                    return ret;
+                    return SendGetRequest<UserJson>("v2/user.json", null, headers, client);
                 }
                 catch (System.ArgumentException ae)
                 {
@@ -385,12 +380,10 @@ namespace NicoVideo
                 {
                     { "userId", userId },
                 };
-                var ret = default(ProgramJson);
                 try
                 {
                     // The result may hold no program at all; check ActiveOrNextProgramId for null.
-                    ret = SendGetRequest<ProgramJson>("api/v1/unama/user/onairs", queries, headers);
-                    return ret;
+                    return SendGetRequest<ProgramJson>("api/v1/unama/user/onairs", queries, headers);
                 }
                 catch (System.ArgumentException ae)
                 {
@@ -417,11 +410,9 @@ namespace NicoVideo
                     { "userId", userId },
                     { "nicoliveProgramId", programId },
                 };
-                var ret = default(BroadcastStreamJson);
                 try
                 {
-                    ret = SendGetRequest<BroadcastStreamJson>("api/v1/unama/programs/broadcast_stream", queries, headers);
-                    return ret;
+                    return SendGetRequest<BroadcastStreamJson>("api/v1/unama/programs/broadcast_stream", queries, headers);
                 }
                 catch (System.ArgumentException ae)
                 {
