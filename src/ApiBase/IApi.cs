@@ -20,7 +20,7 @@ namespace NicoVideo.ApiBase
         {
             DisplayName = displayName;
             BaseUrl = baseUrl;
-            Timeout = _Timeout >= Utils.RequestTimeout ? _Timeout : Utils.RequestTimeout;
+            Timeout = MinimumTimeout >= Utils.RequestTimeout ? MinimumTimeout : Utils.RequestTimeout;
         }
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace NicoVideo.ApiBase
         /// <summary>
         /// Timeout in miliseconds.
         /// </summary>
-        private const int _Timeout = 20 * 1000;
+        private const int MinimumTimeout = 20 * 1000;
 
         protected string DisplayName { get; private set; }
         protected string BaseUrl { get; private set; }
